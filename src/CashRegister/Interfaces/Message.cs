@@ -1,0 +1,62 @@
+using System;
+using System.Collections.Concurrent;
+using System.IO;
+using System.Linq;
+using System.Net.Security;
+using System.Security;
+using System.Text;
+using System.Xml.Serialization;
+
+namespace Ixledex.CashRegister.Interfaces
+{
+    public class Message
+    {
+        public MessageType Type { get; set; }
+        public string Text { get; set; }
+
+        public int Counter { get; set; }
+
+        /// <summary>
+        /// Returns a string that represents the current object.
+        /// </summary>
+        /// <returns>
+        /// A string that represents the current object.
+        /// </returns>
+        /// <filterpriority>2</filterpriority>
+        public override string ToString()
+        {
+            return string.Format("Type: {0} Counter: {1} Text: {2}", Type, Counter, Text);
+        }
+
+        /// <summary>
+        /// The frame is STX, a type byte ('A' for a response, 'B' otherwise), space, length, space,
+        /// counter, space, the UTF-8 text, and ETX.
+        /// </summary>
+        public static byte[] GetMessageData(Message message)
+        {
+            byte[] data;
+            using (var ms = new MemoryStream())
+            {
+                byte msgtype = message.Type == MessageType.Response ? (byte)'A' : (byte)'B';
+                var packagecounter = Encoding.ASCII.GetBytes(message.Counter + "");
+                var mymessage = Encoding.UTF8.GetBytes(message.Text);
+                // The length counts the counter digits, one separating space and the text's UTF-8
+                // bytes rather than its characters. For example, counter 12 with text "abc" gives
+                // 2 + 1 + 3 = 6.
+                var messagelength = Encoding.ASCII.GetBytes((packagecounter.Length + 1 + mymessage.Length) + "");
+                ms.WriteByte(0x02);
+                ms.WriteByte(Convert.ToByte(msgtype));
+                ms.WriteByte(0x20);
+                ms.Write(messagelength, 0, messagelength.Length);
+                ms.WriteByte(0x20);
+                ms.Write(packagecounter, 0, packagecounter.Length);
+                ms.WriteByte(0x20);
+                ms.Write(mymessage, 0, mymessage.Length);
+                ms.WriteByte(0x03);
+                data = ms.ToArray();
+            }
+            return data;
+        }
+
+    }
+}

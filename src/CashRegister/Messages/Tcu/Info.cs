@@ -1,0 +1,16 @@
+using CommonLib;
+using Ixledex.CashRegisterComm;
+using System.Xml.Serialization;
+
+namespace Ixledex.CashRegister.Messages.Tcu
+{
+    /// <summary>
+    /// Serializes as an info element whose text content is Text.
+    /// </summary>
+    [XmlType("info")]
+    public class Info : CashRegisterMessage
+    {
+        [XmlText]
+        public string Text { get; set; }
+    }
+}

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.InteropServices;
 using System.Xml.Serialization;
-using CommonLib;
 using Ixledex.CashRegister.Interfaces;
 using Ixledex.CashRegister.Messages.Tcu;
 using Ixledex.CashRegisterComm;

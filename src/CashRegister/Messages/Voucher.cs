@@ -1,4 +1,5 @@
 using System.ComponentModel;
+using System.ComponentModel.DataAnnotations;
 using System.Runtime.InteropServices;
 using System.Xml.Serialization;
 using Ixledex.CashRegister.Interfaces;

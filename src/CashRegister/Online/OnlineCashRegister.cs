@@ -6,6 +6,7 @@ using System.Security.Cryptography.X509Certificates;
 using Ixledex.CashRegisterComm;
 using Ixledex.CashRegister.Messages;
 using Ixledex.CashRegister.Interfaces;
+using Message = Ixledex.CashRegister.Interfaces.Message;
 
 namespace Ixledex.CashRegister.Online
 {

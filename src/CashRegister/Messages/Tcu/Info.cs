@@ -1,8 +1,7 @@
-using CommonLib;
 using Ixledex.CashRegisterComm;
 using System.Xml.Serialization;
 
-namespace Ixledex.CashRegister.Messages.Tcu
+namespace Ixledex.CashRegister.Messages
 {
     /// <summary>
     /// Serializes as an info element whose text content is Text.

@@ -1,0 +1,9 @@
+namespace Ixledex.CashRegister.Interfaces
+{
+    public enum ResponseType
+    {
+        Success,
+        Info,
+        Error
+    }
+}

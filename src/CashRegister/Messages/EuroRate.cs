@@ -7,7 +7,7 @@ namespace Ixledex.CashRegister.Messages
     [XmlType("euroRate")]
     public class EuroRate : CashRegisterMessage
     {
-        private XmlDecimal rateXml;
+        private XmlDecimal rateXml = new XmlDecimal();
 
         /// <summary>
         /// Rate is for code and RateXml carries the serialized text. Both share rateXml, so setting

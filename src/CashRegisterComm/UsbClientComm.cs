@@ -36,11 +36,10 @@ namespace Ixledex.CashRegisterComm
             base.Close();
             if (usbStream != null)
                 usbStream.Close();
-            usbStream = null;
         }
 
         /// <summary>
-        /// Whether anything has been read from the register on this link.
+        /// Whether anything has been read from the register on the last link opened.
         /// </summary>
         public bool CanRead()
         {

@@ -73,23 +73,38 @@ namespace Ixledex.CashRegister.Tests
             Assert.All(reads, c => Assert.Equal("512", c[1]));
         }
 
-        [Fact]
-        public void SilentRegisterOnUsbWithoutCertificateIsReportedAsMissingLicence()
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public void SilentRegisterOnUsbWithoutCertificateIsReportedAsMissingLicence(bool registerSentSomething)
         {
             using (var register = new StandInRegister { AnswersGetAp = false })
             {
                 var comm = Connect(register, "USB-licence", null);
-                comm.TimeOut = 300;
+                comm.TimeOut = 1000;
                 var proxy = new TestProxy();
+                var talk = System.Threading.Tasks.Task.Run(() =>
+                {
+                    string getAp;
+                    Assert.True(register.Requests.TryTake(out getAp, Wait));
+                    Assert.Equal(CashRegisterMessageType.GetAp, MessageTransformer.FromXml<Communication>(getAp).DataType);
+                    if (registerSentSomething)
+                        Assert.Throws<TimeoutException>(() => register.Request("<unknown/>", 200));
+                });
 
-                var error = Assert.Throws<InvalidCredentialException>(() => OnlineProxyHandler.Instance.AddCashRegister(proxy, comm, null, null));
-
-                Assert.Equal("License certificate missing!", error.Message);
-                string getAp;
-                Assert.True(register.Requests.TryTake(out getAp, Wait));
-                Assert.Equal(CashRegisterMessageType.GetAp, MessageTransformer.FromXml<Communication>(getAp).DataType);
-                // No ping arrived, so the caller's proxy is not stopped.
-                Assert.Empty(proxy.Calls);
+                if (registerSentSomething)
+                {
+                    // The link read the register's bytes, so this is a timeout, not a licence fault.
+                    Assert.Throws<TimeoutException>(() => OnlineProxyHandler.Instance.AddCashRegister(proxy, comm, null, null));
+                }
+                else
+                {
+                    var error = Assert.Throws<InvalidCredentialException>(() => OnlineProxyHandler.Instance.AddCashRegister(proxy, comm, null, null));
+                    Assert.Equal("License certificate missing!", error.Message);
+                    // No ping arrived, so the caller's proxy is not stopped.
+                    Assert.Empty(proxy.Calls);
+                }
+                Assert.True(talk.Wait(Wait));
             }
         }
 

@@ -101,8 +101,8 @@ namespace Ixledex.CashRegister.Online
 				}
 				catch (TimeoutException)
 				{
-					Closed();
 					UsbClientComm usbComm = this.comm as UsbClientComm;
+					Closed();
 					// With no certificate and no ping yet, a timeout on a link that cannot read is
 					// reported as a missing licence instead of a timeout.
 					if (usbComm == null || !usbComm.CanRead())

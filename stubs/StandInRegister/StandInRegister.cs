@@ -62,6 +62,11 @@ namespace StandIn
         public bool AnswersGetAp { get; set; }
 
         /// <summary>
+        /// When set, the register answers the PC's GetAp with an error carrying this text.
+        /// </summary>
+        public string GetApError { get; set; }
+
+        /// <summary>
         /// The text of each request the PC sent, in order.
         /// </summary>
         public BlockingCollection<string> Requests { get; private set; }
@@ -141,11 +146,14 @@ namespace StandIn
         }
 
         /// <summary>
-        /// Sends a communication of the register's own, carrying its AP number and version.
+        /// Sends a communication of the register's own, carrying its AP number and version. A string
+        /// payload is carried as it is (written XML, or a bar code).
         /// </summary>
         public Communication Request(CashRegisterMessageType type, object payload, int timeoutMilliseconds = 5000)
         {
-            var request = payload == null ? new Communication { DataType = type } : CommunicationMessageFactory.Message(type, payload);
+            var text = payload as string;
+            var request = payload == null ? new Communication { DataType = type }
+                : text != null ? CommunicationMessageFactory.Message(type, text) : CommunicationMessageFactory.Message(type, payload);
             request.ApNumber = ApNumber;
             request.SoftwareVersion = SoftwareVersion;
             return MessageTransformer.FromXml<Communication>(Request(MessageTransformer.ToXml(request), timeoutMilliseconds));
@@ -272,6 +280,11 @@ namespace StandIn
                 case CashRegisterMessageType.GetAp:
                     if (!AnswersGetAp)
                         return null;
+                    if (GetApError != null)
+                    {
+                        response = CommunicationMessageFactory.Error(GetApError);
+                        break;
+                    }
                     response = CommunicationMessageFactory.Message(CashRegisterMessageType.AP, new APNumber { Text = ApNumber + "/" + SoftwareVersion });
                     break;
                 case CashRegisterMessageType.GetCashRegisterState:

@@ -1,4 +1,6 @@
+using System;
 using System.Runtime.InteropServices;
+using System.Xml;
 using System.Xml.Serialization;
 
 namespace Ixledex.CashRegister.Messages
@@ -28,18 +30,39 @@ namespace Ixledex.CashRegister.Messages
         }
     }
 
+    /// <summary>
+    /// Mono's XmlSerializer takes only a string as XmlText of a derived class, so the text goes
+    /// through StatusXml.
+    /// </summary>
     [XmlType("state")]
     public class State : CashRegisterMessage
     {
-        [XmlText]
+        [XmlIgnore]
         public CashRegisterState Status { get; set; }
+
+        [XmlText]
+        public string StatusXml
+        {
+            get { return Status.ToString(); }
+            set { Status = (CashRegisterState)Enum.Parse(typeof(CashRegisterState), value); }
+        }
     }
 
+    /// <summary>
+    /// The text goes through IsCashInXml for the same reason as State's.
+    /// </summary>
     [XmlType("cashIn")]
     public class CashIn : CashRegisterMessage
     {
-        [XmlText]
+        [XmlIgnore]
         public bool IsCashIn { get; set; }
+
+        [XmlText]
+        public string IsCashInXml
+        {
+            get { return XmlConvert.ToString(IsCashIn); }
+            set { IsCashIn = XmlConvert.ToBoolean(value); }
+        }
     }
 
     [XmlType("priceModification")]

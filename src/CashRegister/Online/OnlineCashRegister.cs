@@ -117,6 +117,7 @@ namespace Ixledex.CashRegister.Online
 				Communication ackMessage = MessageTransformer.FromXml<Communication>(responseStr);
 				if (ackMessage.DataType == CashRegisterMessageType.Error)
 				{
+					Closed();
 					throw new OnlineException(OnlineExceptionType.CashRegisterError, this.ApNumber, ackMessage.GetData());
 				}
 				APNumber ap = ackMessage.GetDataMessage<APNumber>();
@@ -142,6 +143,8 @@ namespace Ixledex.CashRegister.Online
 
 		private void Closed()
 		{
+			// Stop joins the reader, so a reader waiting for the setup is released first.
+			this.communicationStartedEvent.Set();
 			Stop(true);
 		}
 

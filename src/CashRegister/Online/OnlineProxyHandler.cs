@@ -49,9 +49,15 @@ namespace Ixledex.CashRegister.Online
             return cashRegister;
         }
 
+        /// <summary>
+        /// Asks the register kept for config for its state; throws OnlineException when none is.
+        /// </summary>
         public CashRegisterState GetCashregisterState(ICommConfig config)
         {
-            return Find(config).GetCashregisterState();
+            var cashRegister = Find(config);
+            if (cashRegister == null)
+                throw new OnlineException(OnlineExceptionType.ConnectionFailed, "No cash register is connected on this link");
+            return cashRegister.GetCashregisterState();
         }
 
         public void StopCashRegister(ICommConfig config)

@@ -75,6 +75,11 @@ namespace Ixledex.CashRegisterComm
                 {
                     read = 0;
                 }
+                catch (AggregateException e) when (e.InnerException is IOException || e.InnerException is ObjectDisposedException)
+                {
+                    // Mono's SslStream wraps the error of a socket closed under a read.
+                    read = 0;
+                }
 
                 if (read > 0)
                     return read;

@@ -17,6 +17,7 @@ namespace Ixledex.CashRegisterComm
     {
         private readonly TcpServerConfig config;
         private readonly LinkStream link;
+        private readonly object sync = new object();
         private TcpListener listener;
         private TcpClient client;
 
@@ -91,17 +92,23 @@ namespace Ixledex.CashRegisterComm
 
         public void Close()
         {
-            link.CloseReader();
-            DropClient();
-            if (listener != null)
-                listener.Stop();
-            listener = null;
+            lock (sync)
+            {
+                link.CloseReader();
+                DropClient();
+                if (listener != null)
+                    listener.Stop();
+                listener = null;
+            }
         }
 
         public void ReaderClose()
         {
-            link.CloseReader();
-            DropClient();
+            lock (sync)
+            {
+                link.CloseReader();
+                DropClient();
+            }
         }
 
         private void Listen()
@@ -148,11 +155,23 @@ namespace Ixledex.CashRegisterComm
 
                 try
                 {
+                    // A client silent in the handshake holds up the others for TimeOut at most.
+                    next.ReceiveTimeout = TimeOut;
                     var secure = Authenticate(next, getCertificate(), true);
-                    DropClient();
-                    client = next;
-                    link.Attach(secure);
-                    Messenger.StartReader();
+                    next.ReceiveTimeout = 0;
+                    lock (sync)
+                    {
+                        // Closed during the handshake: the link must not come back to life.
+                        if (listener != server)
+                        {
+                            next.Close();
+                            return;
+                        }
+                        DropClient();
+                        client = next;
+                        link.Attach(secure);
+                        Messenger.StartReader();
+                    }
                 }
                 catch (Exception)
                 {

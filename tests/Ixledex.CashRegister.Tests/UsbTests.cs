@@ -76,7 +76,7 @@ namespace Ixledex.CashRegister.Tests
         [Theory]
         [InlineData(false)]
         [InlineData(true)]
-        public void SilentRegisterOnUsbWithoutCertificateIsReportedAsMissingLicence(bool registerSentSomething)
+        public async System.Threading.Tasks.Task SilentRegisterOnUsbWithoutCertificateIsReportedAsMissingLicence(bool registerSentSomething)
         {
             using (var register = new StandInRegister { AnswersGetAp = false })
             {
@@ -104,7 +104,8 @@ namespace Ixledex.CashRegister.Tests
                     // No ping arrived, so the caller's proxy is not stopped.
                     Assert.Empty(proxy.Calls);
                 }
-                Assert.True(talk.Wait(Wait));
+                // The register's side has bounded waits of its own.
+                await talk;
             }
         }
 

@@ -19,7 +19,9 @@ namespace Ixledex.CashRegisterComm
         private const int ReadPollMilliseconds = 200;
 
         private readonly LinkStream link;
+        private readonly bool zeroEndsLink;
         private Stream linkStream;
+        private LinkStream securePort;
         private SslStream secureStream;
 
         protected CommClientBase()
@@ -30,6 +32,7 @@ namespace Ixledex.CashRegisterComm
         protected CommClientBase(bool zeroEndsLink)
         {
             link = new LinkStream(LinkEnded, zeroEndsLink);
+            this.zeroEndsLink = zeroEndsLink;
             TimeOut = 10000;
         }
 
@@ -74,7 +77,11 @@ namespace Ixledex.CashRegisterComm
         public void OpenSecureConnection(X509Certificate2 certificate)
         {
             Open();
-            var secure = new SslStream(linkStream, false, RemoteCertificateValidationCallback);
+            // An SslStream fails for good once the stream beneath it times out or reads 0, so the
+            // port is read through a LinkStream of its own, which waits those out until stopped.
+            securePort = new LinkStream(LinkEnded, zeroEndsLink);
+            securePort.Attach(linkStream);
+            var secure = new SslStream(securePort, false, RemoteCertificateValidationCallback);
             secure.AuthenticateAsClient(string.Empty, new X509CertificateCollection { certificate }, SslProtocols.Tls12, false);
             secureStream = secure;
             Stream = secure;
@@ -92,10 +99,15 @@ namespace Ixledex.CashRegisterComm
         public virtual void ReaderClose()
         {
             link.CloseReader();
+            if (securePort != null)
+                securePort.CloseReader();
         }
 
         private void CloseSecureStream()
         {
+            if (securePort != null)
+                securePort.CloseReader();
+            securePort = null;
             if (secureStream == null)
                 return;
             secureStream.Dispose();

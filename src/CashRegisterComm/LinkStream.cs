@@ -75,6 +75,11 @@ namespace Ixledex.CashRegisterComm
                 {
                     read = 0;
                 }
+                catch (AggregateException)
+                {
+                    // Mono's SslStream wraps the failure of the stream beneath it.
+                    read = 0;
+                }
 
                 if (read > 0)
                     return read;

@@ -99,9 +99,10 @@ namespace StandIn
 
         /// <summary>
         /// Listens on 127.0.0.1:port (0 picks one) for a relay, such as socat on a pty or the USB
-        /// stand-in library, and talks on the latest connection. Returns the port.
+        /// stand-in library, and talks on the latest connection; with certificate each connection is
+        /// TLS and the register authenticates as server with it. Returns the port.
         /// </summary>
-        public int ListenTcp(int port)
+        public int ListenTcp(int port, X509Certificate2 certificate = null)
         {
             listener = new TcpListener(IPAddress.Loopback, port);
             listener.Start();
@@ -111,7 +112,18 @@ namespace StandIn
                 try
                 {
                     while (true)
-                        Attach(server.AcceptTcpClient().GetStream());
+                    {
+                        var client = server.AcceptTcpClient();
+                        try
+                        {
+                            Attach(certificate == null ? client.GetStream() : Secure(client.GetStream(), certificate));
+                        }
+                        catch (Exception)
+                        {
+                            // A failed handshake ends only this connection.
+                            client.Close();
+                        }
+                    }
                 }
                 catch (SocketException)
                 {
@@ -171,6 +183,13 @@ namespace StandIn
             var current = link;
             if (current != null)
                 current.Dispose();
+        }
+
+        private static Stream Secure(Stream stream, X509Certificate2 certificate)
+        {
+            var secure = new SslStream(stream, false);
+            secure.AuthenticateAsServer(certificate, false, SslProtocols.Tls12, false);
+            return secure;
         }
 
         private void Attach(Stream stream)

@@ -75,9 +75,10 @@ namespace Ixledex.CashRegisterComm
                 {
                     read = 0;
                 }
-                catch (AggregateException e) when (e.InnerException is IOException || e.InnerException is ObjectDisposedException)
+                catch (AggregateException)
                 {
-                    // Mono's SslStream wraps the error of a socket closed under a read.
+                    // Mono's SslStream wraps the failure of the stream beneath it, such as a socket
+                    // closed under a read.
                     read = 0;
                 }
 

@@ -1,8 +1,6 @@
 using System;
 using System.Diagnostics;
 using System.IO;
-using System.Net;
-using System.Net.Sockets;
 using System.Security.Cryptography.X509Certificates;
 using System.Threading;
 using System.Threading.Tasks;
@@ -49,10 +47,7 @@ namespace Ixledex.CashRegister.Tests
             }
             else
             {
-                var probe = new TcpListener(IPAddress.Loopback, 0);
-                probe.Start();
-                var port = ((IPEndPoint)probe.LocalEndpoint).Port;
-                probe.Stop();
+                var port = SetupServerTests.FreePort();
                 link.Comm = new TcpServerComm { Port = port, TimeOut = timeOut };
                 link.Messenger = new Messenger(link.Comm);
                 Task.Run(() => link.Register.ConnectTcp(port, certificate));

@@ -1,7 +1,5 @@
 using System;
 using System.Collections.Concurrent;
-using System.Net;
-using System.Net.Sockets;
 using System.Security.Authentication;
 using System.Threading;
 using System.Threading.Tasks;
@@ -76,10 +74,7 @@ namespace Ixledex.CashRegister.Tests
 
             public Link(int timeOut = 3000)
             {
-                var probe = new TcpListener(IPAddress.Loopback, 0);
-                probe.Start();
-                Comm = new TcpServerComm { Port = ((IPEndPoint)probe.LocalEndpoint).Port, TimeOut = timeOut };
-                probe.Stop();
+                Comm = new TcpServerComm { Port = SetupServerTests.FreePort(), TimeOut = timeOut };
             }
 
             /// <summary>

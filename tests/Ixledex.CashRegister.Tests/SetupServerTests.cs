@@ -35,7 +35,10 @@ namespace Ixledex.CashRegister.Tests
             }
         }
 
-        private static int FreePort()
+        /// <summary>
+        /// A loopback port nothing listens on now; the link tests share it.
+        /// </summary>
+        internal static int FreePort()
         {
             var probe = new TcpListener(IPAddress.Loopback, 0);
             probe.Start();

@@ -125,6 +125,18 @@ namespace Ixledex.CashRegister.Tests
         }
 
         [Fact]
+        public void ClearedPaymentRateAndSumAreNotWritten()
+        {
+            var payment = new PaymentMethod { Title = "EUR", Rate = 390.5m, Sum = 10m };
+            Assert.Equal(390.5m, MessageTransformer.FromXml<PaymentMethod>(MessageTransformer.ToXml(payment)).Rate);
+            payment.Rate = null;
+            payment.Sum = null;
+            var back = MessageTransformer.FromXml<PaymentMethod>(MessageTransformer.ToXml(payment));
+            Assert.Null(back.Rate);
+            Assert.Null(back.Sum);
+        }
+
+        [Fact]
         public void FormatterListsKeepNamesAndOrder()
         {
             var footer = Same<FooterFormatter>("<Z01><footer><line>a b</line><align>Center</align><bold /><line>c</line>"

@@ -264,6 +264,18 @@ namespace Ixledex.CashRegister.Tests
         }
 
         [Fact]
+        public void UnparsableAnswerToGetApClosesTheLink()
+        {
+            using (var link = new Link())
+            {
+                link.Register.SoftwareVersion = "AE0x";
+                Assert.Throws<FormatException>(() => link.Connect());
+                Assert.ThrowsAny<Exception>(() => link.Register.Request(SimpleMessages.Ping, 500));
+                Assert.Empty(link.Proxy.Calls);
+            }
+        }
+
+        [Fact]
         public void RegisterThatAnnouncesItselfIsLearnedFromItsOwnRequest()
         {
             using (var link = new Link())

@@ -57,12 +57,14 @@ namespace Ixledex.CashRegister.Tests
                 c.PremiseAddress.ZipCode, c.PremiseAddress.City, c.PremiseAddress.Address, c.TaxNumber));
         }
 
-        [Fact]
-        public void NoCustomerWithoutTwoHeaderLines()
+        [Theory]
+        [InlineData("N")]
+        [InlineData("N|1234 Város|Fő utca 5")]
+        public void NoCustomerWithoutFourHeaderLines(string lines)
         {
             Assert.Null(CustomerStatusInfo.FromStatus(null));
             Assert.Null(CustomerStatusInfo.FromStatus(new Status()));
-            Assert.Null(CustomerStatusInfo.FromStatus(MessageTransformerTests.Same<Status>("<status><headerLines><line>N</line></headerLines>"
+            Assert.Null(CustomerStatusInfo.FromStatus(MessageTransformerTests.Same<Status>("<status><headerLines>" + Lines(lines) + "</headerLines>"
                 + "<lastCloseSequenceNumber>0</lastCloseSequenceNumber><registered>false</registered><batteryLevel>0</batteryLevel></status>")));
         }
 

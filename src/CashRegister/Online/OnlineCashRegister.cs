@@ -117,13 +117,18 @@ namespace Ixledex.CashRegister.Online
 				Communication ackMessage = MessageTransformer.FromXml<Communication>(responseStr);
 				if (ackMessage.DataType == CashRegisterMessageType.Error)
 				{
-					Closed();
 					throw new OnlineException(OnlineExceptionType.CashRegisterError, this.ApNumber, ackMessage.GetData());
 				}
 				APNumber ap = ackMessage.GetDataMessage<APNumber>();
 				this.ApNumber = ap.Ap;
 				int version = ap.Version;
 				this.Version = version;
+			}
+			catch
+			{
+				// A failed setup releases the link and the reader before the error reaches the caller.
+				Closed();
+				throw;
 			}
 			finally
 			{

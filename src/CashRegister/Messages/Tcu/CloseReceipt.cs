@@ -20,9 +20,9 @@ namespace Ixledex.CashRegister.Messages.Tcu
             return customerCard;
         }
         set { 
-            // A value longer than 50 characters is dropped and the previous card is kept. Null is
-            // ignored only while no card is set; after that it throws.
-            if (value == customerCard || value.Length > 50)
+            // A value longer than 50 characters is dropped and the previous card is kept. Null
+            // clears the card.
+            if (value == customerCard || value?.Length > 50)
 				return;
             customerCard = value; }
          }

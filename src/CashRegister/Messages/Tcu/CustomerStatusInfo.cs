@@ -16,9 +16,9 @@ namespace Ixledex.CashRegister.Messages.Tcu
 
         public static CustomerStatusInfo FromStatus(Status status)
         {
-            // At least two header lines are needed, otherwise the result is null.
+            // At least four header lines are needed, otherwise the result is null.
             if (status == null || status.HeaderLines == null || status.HeaderLines.HeaderFormatters == null ||
-                status.HeaderLines.HeaderFormatters.Count <= 1)
+                status.HeaderLines.HeaderFormatters.Count <= 3)
                 return null;
             int count = (status.HeaderLines.HeaderFormatters.Count);
             ReceiptFormatter lastItem = null;

@@ -94,12 +94,12 @@ namespace Ixledex.CashRegister.Messages.Tcu
         }
 
         // Ide azért kell, hogy ne szerializálja xml-ként, ha nincs érték
-        public bool ShouldSerializeRate()
+        public bool ShouldSerializeRateXml()
         {
             return Rate != null;
         }
 
-        public bool ShouldSerializeSum()
+        public bool ShouldSerializeSumXml()
         {
             return Sum != null;
         }

@@ -58,7 +58,7 @@ namespace Ixledex.CashRegister.Messages.Tcu
             get { return cashRegisterState; }
             set
             {
-                if (cashRegisterState == value)
+                if (cashRegisterState == value && cashRegisterStateXml != null)
                     return;
                 
                 cashRegisterState = value;
@@ -89,7 +89,7 @@ namespace Ixledex.CashRegister.Messages.Tcu
             get { return displayState; }
             set
             {
-                if (displayState == value)
+                if (displayState == value && displayStateXml != null)
                     return;
                 
                 displayState = value;
@@ -119,7 +119,7 @@ namespace Ixledex.CashRegister.Messages.Tcu
             get { return printerState; }
             set
             {
-                if (printerState == value)
+                if (printerState == value && printerStateXml != null)
                     return;
 
                 printerState = value;
@@ -150,7 +150,7 @@ namespace Ixledex.CashRegister.Messages.Tcu
             get { return cashRegisterMode; }
             set
             {
-                if (cashRegisterMode == value)
+                if (cashRegisterMode == value && cashRegisterModeXml != null)
                     return;
 
                 cashRegisterMode = value;

@@ -1,5 +1,5 @@
 using System;
-using System.Collections.Generic;
+using System.Collections.Concurrent;
 using System.Security.Cryptography.X509Certificates;
 using System.Threading;
 using Ixledex.CashRegister.Interfaces;
@@ -16,7 +16,7 @@ namespace Ixledex.CashRegisterComm
         private readonly SynchronizationContext currentContext;
         private readonly IMessengerCallback callback;
         private CancellationTokenSource readerCancellationTokenSource;
-        private readonly Dictionary<int, RequestResponsePair> pendingRequests;
+        private readonly ConcurrentDictionary<int, RequestResponsePair> pendingRequests;
         private readonly ILogger logger;
 
         internal ILogger Logger
@@ -41,7 +41,7 @@ namespace Ixledex.CashRegisterComm
             this.callback = callback;
             // The comm object holds a back reference, so one comm serves one messenger at a time.
             this.comm.Messenger = this;
-            pendingRequests = new Dictionary<int, RequestResponsePair>();
+            pendingRequests = new ConcurrentDictionary<int, RequestResponsePair>();
         }
 
         public void Start(X509Certificate2 certificate = null)
@@ -111,7 +111,7 @@ namespace Ixledex.CashRegisterComm
             // A timeout of -1 means fire and forget, so no entry is kept and no response is
             // matched.
             if (timeOut != -1)
-                pendingRequests.Add(message.Counter, pair);
+                pendingRequests.TryAdd(message.Counter, pair);
 
             this.Log(string.Format(">>> Id:{0} Message:{1}", message.Counter, message.Text));
 
@@ -179,11 +179,12 @@ namespace Ixledex.CashRegisterComm
         }
 
         /// <summary>
-        /// A second call while the reader runs does nothing, because the token source is still set.
+        /// A second call while the reader runs does nothing, because the token source is still set,
+        /// and neither does a call after Stop.
         /// </summary>
         public void StartReader()
         {
-            if (readerCancellationTokenSource != null)
+            if (readerCancellationTokenSource != null || comm == null)
                 return;
             readerCancellationTokenSource = new CancellationTokenSource();
             var token = readerCancellationTokenSource.Token;
@@ -211,6 +212,8 @@ namespace Ixledex.CashRegisterComm
                                         }
                                         catch (Exception e)
                                             {
+                                            // A reader that fails before it is built releases StartReader too.
+                                            ev.Set();
                                             ReaderTaskExceptionHandler(e);
                                         }
                                     })
@@ -218,8 +221,8 @@ namespace Ixledex.CashRegisterComm
             
             readerTask.Start(token);
 
-            // Blocks until the reader is built and logging has been posted, so callers see a
-            // running reader on return.
+            // Blocks until the reader is built and logging has been posted, or the reader has
+            // failed, so callers see a running reader on return unless it faulted.
             ev.WaitOne();
         }
 
@@ -264,7 +267,7 @@ namespace Ixledex.CashRegisterComm
                     pair.Latch.Signal();
                     // Removal follows the signal, so the waiting sender already has its response
                     // when the entry goes.
-                    pendingRequests.Remove(message.Counter);
+                    pendingRequests.TryRemove(message.Counter, out pair);
                 }
                 else
                 {

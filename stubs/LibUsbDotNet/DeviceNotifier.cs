@@ -18,6 +18,9 @@ namespace LibUsbDotNet.DeviceNotify
     public interface IDeviceNotifier
     {
         event EventHandler<DeviceNotifyEventArgs> OnDeviceNotify;
+
+        /// <summary>Whether the notifier watches; false stops it.</summary>
+        bool Enabled { get; set; }
     }
 
     public class UsbDeviceNotifyInfo
@@ -64,6 +67,12 @@ namespace LibUsbDotNet.DeviceNotify
         private readonly FileSystemWatcher watcher;
 
         public event EventHandler<DeviceNotifyEventArgs> OnDeviceNotify;
+
+        public bool Enabled
+        {
+            get { return watcher != null && watcher.EnableRaisingEvents; }
+            set { if (watcher != null) watcher.EnableRaisingEvents = value; }
+        }
 
         internal FolderDeviceNotifier(string folder)
         {

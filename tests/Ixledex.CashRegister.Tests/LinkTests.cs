@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Security.Cryptography.X509Certificates;
 using System.Threading;
 using System.Threading.Tasks;
@@ -74,6 +75,23 @@ namespace Ixledex.CashRegister.Tests
         }
     }
 
+    /// <summary>
+    /// A link whose stream cannot be had, so a reader fails before it is built.
+    /// </summary>
+    internal sealed class UnavailableComm : IComm
+    {
+        public event EventHandler OnClosed { add { } remove { } }
+        public ICommConfig Config { get { return null; } }
+        public IMessenger Messenger { get; set; }
+        public Stream Stream { get { throw new IOException("The stream is unavailable"); } }
+        public int TimeOut { get { return 1000; } }
+        public void Open() { }
+        public void Open(FuncX509Certificate2 getCertificate) { }
+        public void OpenSecureConnection(X509Certificate2 certificate) { }
+        public void Close() { }
+        public void ReaderClose() { }
+    }
+
     public class LinkTests
     {
         /// <summary>
@@ -120,6 +138,38 @@ namespace Ixledex.CashRegister.Tests
                 Assert.Equal(SimpleMessages.Pong, link.Messenger.SendMessage(SimpleMessages.Ping, 2000));
                 Assert.Equal(0, raised);
                 Assert.Equal(new[] { SimpleMessages.AeeStatus, SimpleMessages.Ping }, link.Register.Requests.ToArray());
+            }
+        }
+
+        [Fact]
+        public void ConcurrentRequestsEachGetTheirAnswer()
+        {
+            using (var link = Link.Open("tcp"))
+            {
+                var senders = Enumerable.Range(0, 8).Select(i => Task.Factory.StartNew(() =>
+                    Enumerable.Range(0, 200).Count(j => link.Messenger.SendMessage(SimpleMessages.Ping) == SimpleMessages.Pong),
+                    TaskCreationOptions.LongRunning)).ToArray();
+                Assert.True(Task.WaitAll(senders, 20000));
+                Assert.All(senders, sender => Assert.Equal(200, sender.Result));
+            }
+        }
+
+        [Fact]
+        public void ReaderThatCannotStartReleasesStartReader()
+        {
+            var messenger = new Messenger(new UnavailableComm());
+            Assert.True(Task.Run(() => messenger.StartReader()).Wait(2000));
+            messenger.Stop(true);
+        }
+
+        [Fact]
+        public void NoReaderStartsAfterStop()
+        {
+            using (var link = Link.Open("tcp"))
+            {
+                Assert.True(link.Stop());
+                Assert.True(Task.Run(() => link.Messenger.StartReader()).Wait(2000));
+                Assert.Null(link.Messenger.ReaderTask);
             }
         }
 

@@ -156,8 +156,10 @@ namespace Ixledex.CashRegisterComm.Listeners
 
             if (disposing)
             {
-                // Exit runs only on explicit disposal; the finalizer path does not call into
-                // LibUsbDotNet.
+                // Exit and the notifier's release run only on explicit disposal; the finalizer path
+                // does not call into LibUsbDotNet.
+                this.devNotifier.OnDeviceNotify -= this.OnDevNotify;
+                this.devNotifier.Enabled = false;
                 LibUsbDotNet.UsbDevice.Exit();
             }
 

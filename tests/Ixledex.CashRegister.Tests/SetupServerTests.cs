@@ -17,7 +17,7 @@ using Xunit;
 namespace Ixledex.CashRegister.Tests
 {
     /// <summary>
-    /// J6. Certificates/ (embedded here) was made once with openssl 3, RSA 2048, 7300 days:
+    /// Certificates/ (embedded here) was made once with openssl 3, RSA 2048, 7300 days:
     /// ca.cer "CN=Ixledex Test CA" (req -x509, CA:TRUE); client.pfx issued by it (req + x509 -req
     /// -CA); foreign.pfx issued the same way by another CA of the same name, whose key was thrown
     /// away; server.pfx self-signed. The .pfx files: pkcs12 -export -legacy -passout pass: (Mono

@@ -17,7 +17,7 @@ using Receipt = Ixledex.CashRegister.Messages.Receipt;
 namespace Ixledex.CashRegister.Tests
 {
     /// <summary>
-    /// J4 and J5: the USB link through the native stand-in (stubs/AeeCommUsbLib) relaying to the
+    /// The USB link through the native stand-in (stubs/AeeCommUsbLib) relaying to the
     /// stand-in register, and the USB listener over a device folder of the test's own. The only
     /// class that sets AEECOMMUSB_* and USB_DEVICE_FOLDER, so its tests never run in parallel.
     /// </summary>
@@ -40,7 +40,7 @@ namespace Ixledex.CashRegister.Tests
             {
                 register.HeaderLines.Add(new string('H', 400));
                 register.HeaderLines.Add(new string('I', 400));
-                var comm = Connect(register, "USB-J4", log);
+                var comm = Connect(register, "USB-status", log);
                 var messenger = new Messenger(comm);
                 // A 1200-byte frame: STX B 1191 1 <text> ETX.
                 var request = "<status/><!--" + new string('p', 1173) + "-->";

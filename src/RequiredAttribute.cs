@@ -1,7 +1,6 @@
 namespace Ixledex
 {
 	using System;
-	using System.Resources;
 
 	/// <summary>
 	/// Specifies that a data field value is required.

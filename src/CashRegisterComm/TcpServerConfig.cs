@@ -1,4 +1,3 @@
-using System;
 using Ixledex.CashRegister.Interfaces;
 
 namespace Ixledex.CashRegisterComm

@@ -1,11 +1,6 @@
 using System;
-using System.Collections.Concurrent;
 using System.IO;
-using System.Linq;
-using System.Net.Security;
-using System.Security;
 using System.Text;
-using System.Xml.Serialization;
 
 namespace Ixledex.CashRegister.Interfaces
 {

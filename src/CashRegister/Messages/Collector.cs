@@ -1,8 +1,6 @@
-using System;
 using System.ComponentModel;
 using System.Xml.Serialization;
 using System.Runtime.InteropServices;
-using EventArgs = System.EventArgs;
 using Ixledex.CashRegister.Messages.Types;
 using System.ComponentModel.DataAnnotations;
 

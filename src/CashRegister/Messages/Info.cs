@@ -1,4 +1,3 @@
-using Ixledex.CashRegisterComm;
 using System.Xml.Serialization;
 
 namespace Ixledex.CashRegister.Messages

@@ -1,11 +1,9 @@
 using System;
 using System.Collections.Generic;
-using System.Linq;
 using System.Runtime.InteropServices;
 using System.Xml.Serialization;
 using Ixledex.CashRegister.Interfaces;
 using Ixledex.CashRegister.Messages.Tcu;
-using Ixledex.CashRegisterComm;
 
 namespace Ixledex.CashRegister.Messages
 {

@@ -1,6 +1,5 @@
 using System.ComponentModel.DataAnnotations;
 using System.Runtime.InteropServices;
-using Ixledex.CashRegister.Messages.Types;
 
 namespace Ixledex.CashRegister.Messages
 {

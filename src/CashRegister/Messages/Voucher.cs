@@ -1,7 +1,6 @@
 using System.ComponentModel;
 using System.ComponentModel.DataAnnotations;
 using System.Runtime.InteropServices;
-using System.Xml.Serialization;
 using Ixledex.CashRegister.Interfaces;
 
 namespace Ixledex.CashRegister.Messages

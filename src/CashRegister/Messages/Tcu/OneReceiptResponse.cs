@@ -1,4 +1,3 @@
-using Ixledex.CashRegister.Messages.Tcu;
 using System.Xml.Serialization;
 namespace Ixledex.CashRegister.Messages.Tcu
 {

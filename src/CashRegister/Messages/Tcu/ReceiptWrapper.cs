@@ -1,5 +1,4 @@
 using System.Xml.Serialization;
-using Ixledex.CashRegister.Messages.Types;
 
 namespace Ixledex.CashRegister.Messages.Tcu
 {

@@ -1,8 +1,5 @@
 using System.Xml.Serialization;
-using System.IO.Compression;
-using Ionic.Zip;
 using Ixledex.CashRegister.Interfaces;
-using Ixledex.CashRegister.Messages.Types;
 
 
 namespace Ixledex.CashRegister.Messages.Tcu

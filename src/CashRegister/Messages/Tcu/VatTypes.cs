@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Xml.Serialization;
-using Ixledex.CashRegister.Interfaces;
 
 namespace Ixledex.CashRegister.Messages.Tcu
 {

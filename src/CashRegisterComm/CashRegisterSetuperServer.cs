@@ -38,19 +38,19 @@ namespace Ixledex.CashRegisterComm
         private CashRegisterSetuperServer()
         {}
 
-        public void StartListener(FuncX509Certificate2 getSertificate, int port)
+        public void StartListener(FuncX509Certificate2 getCertificate, int port)
         {
             // A second start while a listener is running is ignored, so the new port and
             // certificate have no effect until StopListener is called.
             if (messenger != null)
                 return;
 
-            var cfg = new TcpServerComm();
-            cfg.Port = port;
-            cfg.RemoteCertificateValidationCallback = RemoteCertificateValidationCallback;
-            messenger = new Messenger(cfg, null, null);
+            var comm = new TcpServerComm();
+            comm.Port = port;
+            comm.RemoteCertificateValidationCallback = RemoteCertificateValidationCallback;
+            messenger = new Messenger(comm, null, null);
 
-            messenger.Start(getSertificate);
+            messenger.Start(getCertificate);
             messenger.OnIncomingMessage += messenger_OnIncomingMessage;
         }
 

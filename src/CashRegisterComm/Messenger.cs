@@ -189,7 +189,7 @@ namespace Ixledex.CashRegisterComm
             readerCancellationTokenSource = new CancellationTokenSource();
             var token = readerCancellationTokenSource.Token;
 
-            var ev = new ManualResetEvent(false);
+            var readerStarted = new ManualResetEvent(false);
 
             // The reader loops until cancelled and passes each non-null message to OnReceive on
             // this background thread.
@@ -199,7 +199,7 @@ namespace Ixledex.CashRegisterComm
                                         {
                                             var reader = new MessageReader(this, comm.Stream, readerCancellationTokenSource.Token);
                                             this.Log("Message reader started");
-                                            ev.Set();
+                                            readerStarted.Set();
 
                                             while (!readerCancellationTokenSource.Token.IsCancellationRequested)
                                             {
@@ -213,7 +213,7 @@ namespace Ixledex.CashRegisterComm
                                         catch (Exception e)
                                             {
                                             // A reader that fails before it is built releases StartReader too.
-                                            ev.Set();
+                                            readerStarted.Set();
                                             ReaderTaskExceptionHandler(e);
                                         }
                                     })
@@ -223,17 +223,17 @@ namespace Ixledex.CashRegisterComm
 
             // Blocks until the reader is built and logging has been posted, or the reader has
             // failed, so callers see a running reader on return unless it faulted.
-            ev.WaitOne();
+            readerStarted.WaitOne();
         }
 
         /// <summary>
         /// Runs on the failed reader thread: it reports the error on the context, clears the token
         /// source so StartReader proceeds, then posts a restart.
         /// </summary>
-        private void ReaderTaskExceptionHandler(Exception taskexception)
+        private void ReaderTaskExceptionHandler(Exception exception)
         {
-            this.Log(string.Format("Message reader faulted, so RESTARTED: {0}", taskexception));
-            currentContext.Post(ThrowMessageReaderException, taskexception);
+            this.Log(string.Format("Message reader faulted, so RESTARTED: {0}", exception));
+            currentContext.Post(ThrowMessageReaderException, exception);
             Thread.Sleep(100);
             readerCancellationTokenSource = null;
             currentContext.Post(StartReader, null);

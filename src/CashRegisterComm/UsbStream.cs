@@ -84,8 +84,8 @@ namespace Ixledex.CashRegisterComm
 			{
 				IntPtr ptr = new IntPtr(nativeBytes);
 				// At most one packet is read per call, even if count is larger.
-				int num = Math.Min(count, PacketLength);
-				int numRead = AeeCommUsbLib.read(this.connectionId, ptr, num);
+				int toRead = Math.Min(count, PacketLength);
+				int numRead = AeeCommUsbLib.read(this.connectionId, ptr, toRead);
 				// Zero or a negative result is returned as 0, which Stream callers treat as end of
 				// data.
 				if (numRead <= 0)
@@ -115,18 +115,18 @@ namespace Ixledex.CashRegisterComm
 				fixed (byte* nativeBytes = this.MyWriteBuffer.Buffer)
 				{
 					// Data goes out in packets, e.g. count 1200 sends 512, 512 and 176 bytes.
-					for (int num = offset; num < offset + count; num += PacketLength)
+					for (int position = offset; position < offset + count; position += PacketLength)
 					{
 						IntPtr ptr = new IntPtr(nativeBytes);
-						if (((offset + count - num)) < 0)
+						if (offset + count - position < 0)
 						{
 							break;
 						}
-						int num2 = Math.Min(((offset + count - num)), PacketLength);
+						int length = Math.Min(offset + count - position, PacketLength);
 
-						Marshal.Copy(buffer, num, ptr, num2);
+						Marshal.Copy(buffer, position, ptr, length);
 						int numWritten = 0;
-						AeeCommUsbLib.write(this.connectionId, ptr, num2, ref numWritten);
+						AeeCommUsbLib.write(this.connectionId, ptr, length, ref numWritten);
 
 						Console.WriteLine("Wrote {0}", numWritten);
 						if (CanWriteTwiceToUsb)

@@ -32,21 +32,21 @@ namespace Ixledex.CashRegister.Interfaces
             byte[] data;
             using (var ms = new MemoryStream())
             {
-                byte msgtype = message.Type == MessageType.Response ? (byte)'A' : (byte)'B';
-                var packagecounter = Encoding.ASCII.GetBytes(message.Counter + "");
-                var mymessage = Encoding.UTF8.GetBytes(message.Text);
+                byte type = message.Type == MessageType.Response ? (byte)'A' : (byte)'B';
+                var counter = Encoding.ASCII.GetBytes(message.Counter + "");
+                var text = Encoding.UTF8.GetBytes(message.Text);
                 // The length counts the counter digits, one separating space and the text's UTF-8
                 // bytes rather than its characters. For example, counter 12 with text "abc" gives
                 // 2 + 1 + 3 = 6.
-                var messagelength = Encoding.ASCII.GetBytes((packagecounter.Length + 1 + mymessage.Length) + "");
+                var length = Encoding.ASCII.GetBytes((counter.Length + 1 + text.Length) + "");
                 ms.WriteByte(0x02);
-                ms.WriteByte(Convert.ToByte(msgtype));
+                ms.WriteByte(Convert.ToByte(type));
                 ms.WriteByte(0x20);
-                ms.Write(messagelength, 0, messagelength.Length);
+                ms.Write(length, 0, length.Length);
                 ms.WriteByte(0x20);
-                ms.Write(packagecounter, 0, packagecounter.Length);
+                ms.Write(counter, 0, counter.Length);
                 ms.WriteByte(0x20);
-                ms.Write(mymessage, 0, mymessage.Length);
+                ms.Write(text, 0, text.Length);
                 ms.WriteByte(0x03);
                 data = ms.ToArray();
             }

@@ -48,7 +48,7 @@ namespace Ixledex.CashRegister.Online
 
 		#endregion
 
-		#region Consructor
+		#region Constructor
 
 		internal OnlineCashRegister(IOnlineProxy onlineProxy, IComm comm, ILogger logger, X509Certificate2 certificate)
 		{

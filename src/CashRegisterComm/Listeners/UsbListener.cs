@@ -187,7 +187,7 @@ namespace Ixledex.CashRegisterComm.Listeners
         public ComUsbListener()
         {
             this.usbListener = new UsbListener();
-            this.usbListener.OnConnectionChanged += this.UsbListenerOnOnConnectionChanged;
+            this.usbListener.OnConnectionChanged += this.UsbListenerOnConnectionChanged;
         }
 
         public int ItemsCount
@@ -216,7 +216,7 @@ namespace Ixledex.CashRegisterComm.Listeners
             return this.connectedCashRegisters[index];
         }
 
-        private void UsbListenerOnOnConnectionChanged(object sender, ConnectionEventArgs connectionEventArgs)
+        private void UsbListenerOnConnectionChanged(object sender, ConnectionEventArgs connectionEventArgs)
         {
             // Connection changes that happen before SetupUsbListener is called are dropped.
             if (this.listenerCallBack == null)

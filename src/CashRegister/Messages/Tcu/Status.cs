@@ -235,12 +235,12 @@ namespace Ixledex.CashRegister.Messages.Tcu
             if (SoftwareVersion == null)
                 return 2;
 
-            int ind;
+            int version;
             // A two-character version leaves an empty rest, which TryParse rejects.
-            if (SoftwareVersion.Length < 2 || !int.TryParse(SoftwareVersion.Substring(2), out ind))
+            if (SoftwareVersion.Length < 2 || !int.TryParse(SoftwareVersion.Substring(2), out version))
                 return 3;
 
-            return ind;
+            return version;
         }
     }
 }

@@ -52,7 +52,7 @@ namespace Ixledex.CashRegisterComm
             }
             else
             {
-                Log((string.Format("Certificate {0}", certificate)));
+                Log(string.Format("Certificate {0}", certificate));
                 comm.OpenSecureConnection(certificate);
             }
             this.Log("Messenger started");
@@ -171,7 +171,7 @@ namespace Ixledex.CashRegisterComm
                 }
                 catch (Exception e)
                 {
-                    Log((string.Format("Messenger.SendResponse error: {0}", e.Message)));
+                    Log(string.Format("Messenger.SendResponse error: {0}", e.Message));
                     // Write errors go to the callback when one is set and are rethrown otherwise.
                     ThrowException(e);
                 }

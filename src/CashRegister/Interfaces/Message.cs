@@ -1,4 +1,3 @@
-using System;
 using System.IO;
 using System.Text;
 
@@ -29,7 +28,6 @@ namespace Ixledex.CashRegister.Interfaces
         /// </summary>
         public static byte[] GetMessageData(Message message)
         {
-            byte[] data;
             using (var ms = new MemoryStream())
             {
                 byte type = message.Type == MessageType.Response ? (byte)'A' : (byte)'B';
@@ -40,7 +38,7 @@ namespace Ixledex.CashRegister.Interfaces
                 // 2 + 1 + 3 = 6.
                 var length = Encoding.ASCII.GetBytes((counter.Length + 1 + text.Length) + "");
                 ms.WriteByte(0x02);
-                ms.WriteByte(Convert.ToByte(type));
+                ms.WriteByte(type);
                 ms.WriteByte(0x20);
                 ms.Write(length, 0, length.Length);
                 ms.WriteByte(0x20);
@@ -48,9 +46,8 @@ namespace Ixledex.CashRegister.Interfaces
                 ms.WriteByte(0x20);
                 ms.Write(text, 0, text.Length);
                 ms.WriteByte(0x03);
-                data = ms.ToArray();
+                return ms.ToArray();
             }
-            return data;
         }
 
     }

@@ -9,14 +9,12 @@ namespace Ixledex.CashRegister.Interfaces
     {
         public static string GetElementName(Message message)
         {
-            string xml = message.Text;
-            return GetRootElementName(xml);
+            return GetRootElementName(message.Text);
         }
 
         public static T GetMessage<T>(Message message) where T: class, new()
         {
-            string xml = message.Text;
-            return FromXml<T>(xml);
+            return FromXml<T>(message.Text);
         }
 
         /// <summary>
@@ -63,8 +61,7 @@ namespace Ixledex.CashRegister.Interfaces
             {
                 // Deserialize throws InvalidOperationException when the root element or content
                 // does not fit T.
-                T message = (T)XmlSerializerCache.GetSerializer(typeof(T), knownTypes).Deserialize(reader);
-                return message;
+                return (T)XmlSerializerCache.GetSerializer(typeof(T), knownTypes).Deserialize(reader);
             }
         }
 

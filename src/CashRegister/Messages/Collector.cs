@@ -120,14 +120,14 @@ namespace Ixledex.CashRegister.Messages
         {
             get
             {
-                return (decimal)MaxValueXml;
+                return MaxValueXml;
             }
             set
             {
                 if ((decimal)MaxValueXml == value)
                     return;
                 
-                MaxValueXml = (XmlDecimal)value;
+                MaxValueXml = value;
                 OnPropertyChanged("MaxValue");
             }
         }
@@ -145,14 +145,14 @@ namespace Ixledex.CashRegister.Messages
         {
             get
             {
-                return (decimal)PriceXml;
+                return PriceXml;
             }
             set
             {
                 if ((decimal)PriceXml == value)
                     return;
 
-                PriceXml = (XmlDecimal)value;
+                PriceXml = value;
                 OnPropertyChanged("Price");
             }
         }

@@ -41,8 +41,7 @@ namespace Ixledex.CashRegister.Messages
         /// </summary>
         public T GetDataMessage<T>()
         {
-            var message = MessageTransformer.FromXml<T>(GetData());
-            return message;
+            return MessageTransformer.FromXml<T>(GetData());
         }
 
         /// <summary>

@@ -247,12 +247,12 @@ namespace Ixledex.CashRegister.Messages
         [XmlIgnore]
         public DateTime Date
         {
-            get { return (DateTime)DateXml; }
+            get { return DateXml; }
             set
             {
                 if ((DateTime)DateXml == value)
                     return;
-                DateXml = (XmlDateTime)value;
+                DateXml = value;
                 OnPropertyChanged("Date");
             }
         }

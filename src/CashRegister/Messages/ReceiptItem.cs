@@ -122,7 +122,7 @@ namespace Ixledex.CashRegister.Messages
 		[XmlIgnore]
 		public decimal Quantity
 		{
-			get { return (decimal)QuantityXml; }
+			get { return QuantityXml; }
 			set
 			{
 				if ((decimal)QuantityXml == value)
@@ -140,7 +140,7 @@ namespace Ixledex.CashRegister.Messages
         [XmlIgnore]
 		public decimal Price
 		{
-			get { return (decimal)PriceXml; }
+			get { return PriceXml; }
 			set
 			{
 				if ((decimal)PriceXml == value)
@@ -157,7 +157,7 @@ namespace Ixledex.CashRegister.Messages
 		[XmlIgnore]
 		public decimal TotalPrice
 		{
-            get { return (decimal)TotalPriceXml; }
+            get { return TotalPriceXml; }
 			set
 			{
 				if ((decimal)TotalPriceXml == value)
@@ -189,7 +189,7 @@ namespace Ixledex.CashRegister.Messages
         [Obsolete]
         public decimal PriceWithDiscount
         {
-            get { return (decimal)PriceWithDiscountXml; }
+            get { return PriceWithDiscountXml; }
             set
             {
                 if ((decimal)PriceWithDiscountXml == value)

@@ -38,8 +38,8 @@ namespace Ixledex.CashRegister.Messages
         /// </summary>
         [XmlIgnore]public decimal Multiplier
         {
-            get { return (decimal)MultiplierXml; }
-            set { MultiplierXml = (XmlDecimal)value; }
+            get { return MultiplierXml; }
+            set { MultiplierXml = value; }
         }
 
         /// <summary>

@@ -107,7 +107,7 @@ namespace Ixledex.CashRegister.Online
 					// reported as a missing licence instead of a timeout.
 					if (usbComm == null || !usbComm.CanRead())
 					{
-						if ((this.certificate == null) && (!this.firstPingArrived))
+						if (this.certificate == null && !this.firstPingArrived)
 						{
 							throw new InvalidCredentialException("License certificate missing!");
 						}
@@ -121,8 +121,7 @@ namespace Ixledex.CashRegister.Online
 				}
 				APNumber ap = ackMessage.GetDataMessage<APNumber>();
 				this.ApNumber = ap.Ap;
-				int version = ap.Version;
-				this.Version = version;
+				this.Version = ap.Version;
 			}
 			catch
 			{
@@ -382,12 +381,11 @@ namespace Ixledex.CashRegister.Online
 		{
 			lock (messageOrderResetEvent)
 			{
-				WaitCallback waitCallback = b =>
+				ThreadPool.QueueUserWorkItem(b =>
 				{
 					messageOrderResetEvent.Set();
 					action();
-				};
-				ThreadPool.QueueUserWorkItem(waitCallback);
+				});
 				this.messageOrderResetEvent.WaitOne();
 				this.messageOrderResetEvent.Reset();
 			}

@@ -20,7 +20,7 @@ namespace Ixledex.CashRegister.Messages.Tcu
             if (status == null || status.HeaderLines == null || status.HeaderLines.HeaderFormatters == null ||
                 status.HeaderLines.HeaderFormatters.Count <= 3)
                 return null;
-            int count = (status.HeaderLines.HeaderFormatters.Count);
+            int count = status.HeaderLines.HeaderFormatters.Count;
             ReceiptFormatter lastItem = null;
             foreach (var item in status.HeaderLines.HeaderFormatters)
             {

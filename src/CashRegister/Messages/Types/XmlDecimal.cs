@@ -26,7 +26,7 @@ namespace Ixledex.CashRegister.Messages.Types
             }
         }
        
-        public XmlDecimal():this(new decimal(0))
+        public XmlDecimal():this(decimal.Zero)
         {
         }
 
@@ -40,7 +40,7 @@ namespace Ixledex.CashRegister.Messages.Types
             // A missing element converts to zero rather than throwing.
             if (input == null)
             {
-                return new decimal(0);
+                return decimal.Zero;
             }
             return input.internalData;
         }

@@ -276,7 +276,7 @@ namespace Ixledex.CashRegister.Online
 					break;
 				case "ping":
 					if (this.proxy.Ping(this.ApNumber))
-						this.messenger.SendResponse("<pong/>", e.Message.Counter);
+						this.messenger.SendResponse(Messages.Tcu.SimpleMessages.Pong, e.Message.Counter);
 
 					// Set even when Ping returns false; from then on Stop also stops the proxy.
 					this.firstPingArrived = true;
@@ -500,7 +500,7 @@ namespace Ixledex.CashRegister.Online
 
 		Messages.Tcu.Status IOnlineProxyCallback.GetStatus()
 		{
-			return MessageTransformer.FromXml<Messages.Tcu.Status>(this.messenger.SendMessage("<status/>"));
+			return MessageTransformer.FromXml<Messages.Tcu.Status>(this.messenger.SendMessage(Messages.Tcu.SimpleMessages.AeeStatus));
 		}
 
 		private void AddLastReceiptId(string receiptId)

@@ -6,7 +6,7 @@ using Ionic.Zip;
 namespace Ixledex.CashRegister.Messages
 {
     /// <summary>
-    /// Send to the TCU-ba the compressed messages as base64.
+    /// Sends the compressed messages to the TCU as base64.
     /// </summary>
     [XmlType("zipMessage")]
     public class ZipMessage : CashRegisterMessage

@@ -298,7 +298,7 @@ namespace Ixledex.CashRegister.Online
 
 			if (plu != null && !string.IsNullOrEmpty(plu.VatCode) && plu.VatCode.Length == 1)
 			{
-				// A one-character VAT code is padded, e.g. "A" becomes "A00". Customer plus skip
+				// A one-character VAT code is padded, e.g. "A" becomes "A00". Customer PLUs skip
 				// this.
 				plu.VatCode = string.Format("{0}00", plu.VatCode);
 			}

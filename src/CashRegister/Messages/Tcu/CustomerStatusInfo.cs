@@ -29,31 +29,31 @@ namespace Ixledex.CashRegister.Messages.Tcu
             }
             var customerStatusInfo = new CustomerStatusInfo
                                          {
-                                             Name = ExtensionMethods.As<Line>(status.HeaderLines.HeaderFormatters[0]).Text,
-                                             TaxNumber = ExtensionMethods.As<Line>(lastItem).Text.Replace("Adószám: ", string.Empty)
+                                             Name = status.HeaderLines.HeaderFormatters[0].As<Line>().Text,
+                                             TaxNumber = lastItem.As<Line>().Text.Replace("Adószám: ", string.Empty)
                                          };
             // Index points at the line after the address; it moves to 3 when the address spans two
             // lines.
             int index = 2;
 
-            string address = ExtensionMethods.As<Line>(status.HeaderLines.HeaderFormatters[1]).Text;
+            string address = status.HeaderLines.HeaderFormatters[1].As<Line>().Text;
             // An address line without a comma is taken as split, and the next line is joined with
             // ", ".
             if (address.IndexOf(",", StringComparison.Ordinal) < 0)
             {
-                address = string.Format("{0}, {1}", address, ExtensionMethods.As<Line>(status.HeaderLines.HeaderFormatters[2]).Text);
+                address = string.Format("{0}, {1}", address, status.HeaderLines.HeaderFormatters[2].As<Line>().Text);
                 index = 3;
             }
 
             // A following line with floor and door markers is appended to the address.
-            if (CustomerAddressInfo.IsPlusAddressInfo(ExtensionMethods.As<Line>(status.HeaderLines.HeaderFormatters[index]).Text))
+            if (CustomerAddressInfo.IsPlusAddressInfo(status.HeaderLines.HeaderFormatters[index].As<Line>().Text))
             {
-                address = string.Format("{0} {1}", address, ExtensionMethods.As<Line>(status.HeaderLines.HeaderFormatters[index]).Text);
+                address = string.Format("{0} {1}", address, status.HeaderLines.HeaderFormatters[index].As<Line>().Text);
                 index = index + 1;
             }
             customerStatusInfo.Address = CustomerAddressInfo.GetAddress(address.Trim());
 
-            customerStatusInfo.PremiseName = ExtensionMethods.As<Line>(status.HeaderLines.HeaderFormatters[index]).Text;
+            customerStatusInfo.PremiseName = status.HeaderLines.HeaderFormatters[index].As<Line>().Text;
             if (string.IsNullOrEmpty(customerStatusInfo.PremiseName))
                 customerStatusInfo.PremiseName = customerStatusInfo.Name;
 
@@ -67,11 +67,11 @@ namespace Ixledex.CashRegister.Messages.Tcu
 
             // The premise address follows the same rule: no comma means the next line continues
             // it.
-            string premiseAddress = ExtensionMethods.As<Line>(status.HeaderLines.HeaderFormatters[index + 1]).Text;
+            string premiseAddress = status.HeaderLines.HeaderFormatters[index + 1].As<Line>().Text;
             if (premiseAddress.IndexOf(",", StringComparison.Ordinal) < 0)
             {
                 premiseAddress = string.Format("{0}, {1}", premiseAddress,
-                    ExtensionMethods.As<Line>(status.HeaderLines.HeaderFormatters[index + 2]).Text);
+                    status.HeaderLines.HeaderFormatters[index + 2].As<Line>().Text);
             }
             customerStatusInfo.PremiseAddress = CustomerAddressInfo.GetAddress(premiseAddress.Trim());
 
